@@ -102,11 +102,11 @@ public static partial class InvoicePdfGenerator
     }
 
     // ── Type 2 / 4 / 5: full grid-border cells ───────────────────────────────
-    private static void BoxTD(TableDescriptor t, string text, bool right = false, bool bold = false)
+    private static void BoxTD(TableDescriptor t, string text, bool r = false, bool bold = false)
     {
         var c = t.Cell().Border(0.5f).BorderColor("#444444")
                  .PaddingVertical(4).PaddingHorizontal(4);
-        var tx = right ? c.AlignRight().Text(text) : c.Text(text);
+        var tx = r ? c.AlignRight().Text(text) : c.Text(text);
         tx.FontSize(8); if (bold) tx.Bold();
     }
 

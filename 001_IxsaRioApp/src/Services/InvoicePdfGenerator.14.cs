@@ -40,7 +40,7 @@ public static partial class InvoicePdfGenerator
     /// Summary line. When highlight is true the row gets a light grey fill, for example to set
     /// apart a total. Otherwise it is filled white rather than transparent.
     /// </summary>
-    private static void HPSum(ColumnDescriptor col, string label, string value, bool highlight) =>
+    private static void HPSum(ColumnDescriptor col, string label, string value, bool highlight = false) =>
         col.Item()
            .Background(highlight ? "#F0F0F0" : "#FFFFFF")
            .Border(0.4f).BorderColor("#CCCCCC")
@@ -181,4 +181,8 @@ public static partial class InvoicePdfGenerator
         else if (center) cell.AlignCenter().Text(t).FontSize(7.5f).Bold();
         else cell.Text(t).FontSize(7.5f).Bold();
     }
+
+    // Header cells of the Minimal and Boxed item tables, in the look of their body cells.
+    private static void Hdr(TableDescriptor table, string t, bool right) => RuledHeaderCell(table, t, right);
+    private static void BoxTH(TableDescriptor table, string t, bool right) => BoxedHeaderCell(table, t, right);
 }

@@ -26,6 +26,7 @@ namespace IxsaRio.App.Services
                             cd.ConstantColumn(62);
                         });
                         table.Header(h => {
+                            void ji(string t, bool r) => LightHeaderCell(h, t, r);
                             ji("S.No",false); ji("Item Description",false); ji("HSN",false);
                             ji("Qty",true); ji("Unit",false); ji("Rate (Rs)",true);
                             ji("Disc%",true); ji("Taxable (Rs)",true); ji("Tax%",true); ji("Amount (Rs)",true);
@@ -62,6 +63,7 @@ namespace IxsaRio.App.Services
                             cd.ConstantColumn(48); cd.ConstantColumn(34); cd.ConstantColumn(72); cd.ConstantColumn(76);
                         });
                         table.Header(h => {
+                            void jj(string t, bool r) => LightHeaderCellAlt(h, t, r);
                             jj("S.No",false); jj("Item Description",false); jj("HSN",false);
                             jj("Qty",true); jj("Unit",false); jj("Rate (Rs)",true); jj("Amount (Rs)",true);
                         });
