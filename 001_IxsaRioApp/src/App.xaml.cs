@@ -137,7 +137,7 @@ public partial class App : Application
                 break;
         }
 
-        new MainWindow().Show();
+        new LoginWindow().Show();
     }
 
     private static void ShowFatalError(string title, string message)
