@@ -30,7 +30,8 @@ internal sealed partial class TextBlock : Element
     private TextStyle? _cachedStyle;
     private List<TextLine> _cachedLines = new();
 
-    [GeneratedRegex("\n| +|[^ \n]+")]
+    // Line breaks ("\r\n" from a multi-line text box too), runs of spaces, words; a lone "\r" is dropped.
+    [GeneratedRegex("\r?\n| +|[^ \r\n]+")]
     private static partial Regex Tokens();
 
     public override Size Measure(LayoutContext ctx, float width, float height)
@@ -107,7 +108,7 @@ internal sealed partial class TextBlock : Element
             {
                 var text = token.Value;
                 openLine = true;
-                if (text == "\n") { EndLine(false); continue; }
+                if (text[^1] == '\n') { EndLine(false); continue; }
                 if (text[0] == ' ')
                 {
                     if (!(wrapped && runs.Count == 0)) Add(text, font, color, Fonts.Width(text, font));
