@@ -31,8 +31,10 @@ public static class LicenseClient
     {
         using var response = await Http.PostAsJsonAsync(Url("/api/activate"),
             new { licenseKey, name, email, phone, machineId = HardwareId.Generate() });
-        var result = await ReadAsync<ActivationResult>(response);
-        return result ?? new ActivationResult { Message = $"The licence server answered {(int)response.StatusCode}." };
+        var result = await ReadAsync<ActivationResult>(response)
+            ?? new ActivationResult { Message = $"The licence server answered {(int)response.StatusCode}." };
+        result.Message ??= "";
+        return result;
     }
 
     /// <summary>Throws when the server cannot be reached; an answer that is not understood is a refusal.</summary>
@@ -46,6 +48,6 @@ public static class LicenseClient
     private static async Task<T?> ReadAsync<T>(HttpResponseMessage response) where T : class
     {
         try { return await response.Content.ReadFromJsonAsync<T>(); }
-        catch (JsonException) { return null; }
+        catch (Exception ex) when (ex is JsonException or NotSupportedException) { return null; }
     }
 }
