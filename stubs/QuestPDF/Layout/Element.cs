@@ -52,10 +52,13 @@ internal class Container : Element, IContainer
     /// <summary>The box the child gets out of this element's box.</summary>
     protected virtual (float Width, float Height) Inner(float width, float height) => (width, height);
 
+    /// <summary>Alignment and size limits keep their child whole.</summary>
+    protected virtual bool MovesWhole => false;
+
     /// <summary>A decorator splits with its child and wraps each piece, so it shows on every page.</summary>
     protected override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float height, bool force)
     {
-        if (Child == null) return base.Split(ctx, width, height, force);
+        if (Child == null || MovesWhole) return base.Split(ctx, width, height, force);
         var (w, h) = Inner(width, height);
         var (fit, rest) = Child.SplitToFit(ctx, w, h, force);
         return (fit == null ? null : With(fit), rest == null ? null : With(rest));
@@ -131,8 +134,7 @@ internal sealed class Alignment : Container
     public HAlign? Horizontal;
     public bool Middle;
 
-    protected override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float height, bool force) =>
-        force ? (this, null) : (null, this);
+    protected override bool MovesWhole => true;
 
     public override void Draw(LayoutContext ctx, XGraphics g, float x, float y, float width, float height)
     {
@@ -161,8 +163,7 @@ internal sealed class Constrained : Container
     protected override (float Width, float Height) Inner(float width, float height) =>
         (Width ?? Math.Min(width, MaxWidth ?? Infinite), Height ?? Math.Min(height, MaxHeight ?? Infinite));
 
-    protected override (Element? Fit, Element? Remainder) Split(LayoutContext ctx, float width, float height, bool force) =>
-        force ? (this, null) : (null, this);
+    protected override bool MovesWhole => true;
 
     public override Size Measure(LayoutContext ctx, float width, float height)
     {
