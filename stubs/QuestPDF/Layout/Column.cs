@@ -151,8 +151,12 @@ internal sealed class Table : Element
         var used = Rows(HeaderCells).Sum(row => RowHeight(ctx, row, widths));
         var rows = Rows(Cells);
         var count = 0;
-        while (count < rows.Count && used + RowHeight(ctx, rows[count], widths) <= height)
-            used += RowHeight(ctx, rows[count++], widths);
+        for (; count < rows.Count; count++)
+        {
+            var rowHeight = RowHeight(ctx, rows[count], widths);
+            if (used + rowHeight > height) break;
+            used += rowHeight;
+        }
         if (count == 0 && force) count = 1;
         if (count == 0) return (null, this);
         var taken = rows.Take(count).Sum(r => r.Count);

@@ -16,7 +16,7 @@ internal static class PdfRenderer
     {
         // Each page set is cut into pages first, so that the page count is known when footers are
         // drawn.
-        var pages = new List<(PageDescriptor Set, float HeaderHeight, float FooterHeight, Element Body)>();
+        var pages = new List<(PageDescriptor Set, float Width, float HeaderHeight, float Room, float FooterHeight, Element Body)>();
         foreach (var set in pageSets)
         {
             var ctx = new LayoutContext(set.Style, 1, 1);
@@ -28,7 +28,7 @@ internal static class PdfRenderer
             while (rest != null)
             {
                 var (fit, next) = rest.SplitToFit(ctx, width, room, force: true);
-                pages.Add((set, headerHeight, footerHeight, fit!));
+                pages.Add((set, width, headerHeight, room, footerHeight, fit!));
                 rest = next;
             }
         }
@@ -36,17 +36,14 @@ internal static class PdfRenderer
         using var document = new PdfDocument();
         for (var i = 0; i < pages.Count; i++)
         {
-            var (set, headerHeight, footerHeight, body) = pages[i];
+            var (set, width, headerHeight, room, footerHeight, body) = pages[i];
             var page = document.AddPage();
             page.Width = XUnit.FromPoint(set.PageSize.Width);
             page.Height = XUnit.FromPoint(set.PageSize.Height);
             using var g = XGraphics.FromPdfPage(page);
             var ctx = new LayoutContext(set.Style, i + 1, pages.Count);
-            var width = set.PageSize.Width - set.Left - set.Right;
-            var top = set.Top;
-            set.HeaderSlot.Draw(ctx, g, set.Left, top, width, headerHeight);
-            var room = set.PageSize.Height - set.Top - set.Bottom - headerHeight - footerHeight;
-            body.Draw(ctx, g, set.Left, top + headerHeight, width, room);
+            set.HeaderSlot.Draw(ctx, g, set.Left, set.Top, width, headerHeight);
+            body.Draw(ctx, g, set.Left, set.Top + headerHeight, width, room);
             set.FooterSlot.Draw(ctx, g, set.Left, set.PageSize.Height - set.Bottom - footerHeight, width, footerHeight);
         }
         document.Save(path);
