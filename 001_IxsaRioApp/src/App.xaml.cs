@@ -69,6 +69,9 @@ public partial class App : Application
                 });
                 db.SaveChanges();
             }
+            // The sidebar shows the active year; without one the default name stays.
+            var activeYear = db.FinancialYears.FirstOrDefault(f => f.IsActive);
+            if (activeYear != null) CurrentFinancialYear = activeYear.Name;
         }
         catch (Exception ex)
         {
@@ -81,6 +84,10 @@ public partial class App : Application
             return;
         }
 
+        // The licence dialogs open before any other window, so closing one must not end the app by
+        // itself; every path that ends it here calls Shutdown, and the default returns once
+        // LoginWindow is shown.
+        ShutdownMode = ShutdownMode.OnExplicitShutdown;
         var status = await LicenseManager.CheckAsync();
         switch (status)
         {
@@ -88,8 +95,8 @@ public partial class App : Application
             {
                 var activation = new ActivationWindow();
                 activation.ShowDialog();
-                // Closing the activation dialog without success returns without opening MainWindow
-                // or calling Shutdown.
+                // Closing the activation dialog without success has already called Shutdown in its
+                // Closing handler, so this only returns without opening LoginWindow.
                 if (!activation.ActivationSucceeded) return;
                 // Checks again after activation or renewal so that only a status of Valid lets
                 // startup continue.
@@ -138,6 +145,7 @@ public partial class App : Application
         }
 
         new LoginWindow().Show();
+        ShutdownMode = ShutdownMode.OnLastWindowClose;
     }
 
     private static void ShowFatalError(string title, string message)
