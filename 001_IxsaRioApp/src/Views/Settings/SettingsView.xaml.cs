@@ -60,6 +60,7 @@ namespace IxsaRio.App.Views.Settings
             var selected  = DefaultTemplateCombo.SelectedItem as System.Windows.Controls.ComboBoxItem;
             var tplValue  = selected?.Tag as string ?? "ClassicTaxInvoice";
             var dupValue  = PrintDuplicateCheck.IsChecked == true ? "true" : "false";
+            var copiesValue = (CopiesPerPageCombo.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string ?? "2";
 
             using var db = new IxsaRioDbContext();
 
@@ -74,9 +75,7 @@ namespace IxsaRio.App.Views.Settings
 
             Upsert("DefaultInvoiceTemplate", tplValue);
             Upsert("PrintDuplicateCopy",     dupValue);
-            // CopiesPerPage is derived from the duplicate checkbox, giving 2 when duplicates are
-            // on and 1 otherwise. The CopiesPerPageCombo selection is not read here.
-            Upsert("CopiesPerPage",          dupValue == "true" ? "2" : "1");
+            Upsert("CopiesPerPage",          copiesValue);
 
             db.SaveChanges();
             System.Windows.MessageBox.Show("Print settings saved.", "Saved",
@@ -157,8 +156,9 @@ namespace IxsaRio.App.Views.Settings
 
             try
             {
-                // Copies the live database file as it is on disk. The copy overwrites any file
-                // already chosen in the dialog.
+                // Closing the pooled connections checkpoints the WAL into the file, so the copy holds
+                // every saved change. The copy overwrites any file already chosen in the dialog.
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 File.Copy(dbPath, dlg.FileName, overwrite: true);
                 System.Windows.MessageBox.Show($"Backup saved to:\n{dlg.FileName}", "Backup Complete",
                     System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
@@ -192,8 +192,10 @@ namespace IxsaRio.App.Views.Settings
             try
             {
                 var dbPath = DbInitializer.GetDbPath();
-                // Overwrites the live database file in place. Data already loaded in memory stays
-                // as it was until the app is restarted, as the message says.
+                // Closing the pooled connections removes the WAL file, so it is not replayed over the
+                // restored file. Overwrites the live database file in place. Data already loaded in
+                // memory stays as it was until the app is restarted, as the message says.
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 File.Copy(dlg.FileName, dbPath, overwrite: true);
                 System.Windows.MessageBox.Show(
                     "Database restored successfully.\n\nPlease restart IxsaRio to reload all data.",
