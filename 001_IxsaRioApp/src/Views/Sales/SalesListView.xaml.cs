@@ -56,7 +56,7 @@ public partial class SalesListView : UserControl
         LoadChoices(db);
         _items = new ObservableCollection<InvoiceItemRow>();
         ItemsGrid.ItemsSource = _items;
-        InvoiceTypeCombo.SelectedIndex = 0; NotesBox.Text = "";
+        InvoiceTypeCombo.SelectedIndex = 0; NotesBox.Text = ""; EWayBillBox.Text = "";
         InvoiceDatePicker.SelectedDate = DateTime.Today; DueDatePicker.SelectedDate = null;
         Recalculate();
     }
@@ -99,6 +99,7 @@ public partial class SalesListView : UserControl
         InvoiceDatePicker.SelectedDate = invoice.InvoiceDate;
         DueDatePicker.SelectedDate = invoice.DueDate;
         NotesBox.Text = invoice.Notes ?? "";
+        EWayBillBox.Text = invoice.EWayBillNumber ?? "";
         InvoiceTypeCombo.SelectedItem = InvoiceTypeCombo.Items.Cast<ComboBoxItem>().FirstOrDefault(i => (string)i.Tag == invoice.InvoiceType);
         CustomerCombo.SelectedItem = _allCustomers.FirstOrDefault(c => c.Id == invoice.CustomerId);
 
@@ -219,6 +220,8 @@ public partial class SalesListView : UserControl
         if (CustomerCombo.SelectedItem is not Customer customer) { MessageBox.Show("Select a customer."); return; }
         if (_items.Count == 0) { MessageBox.Show("Add items."); return; }
         var type = (InvoiceTypeCombo.SelectedItem as ComboBoxItem)?.Tag as string ?? "TaxInvoice";
+        // A customer without a state leaves it empty, so the layouts print the company's state.
+        var placeOfSupply = string.IsNullOrWhiteSpace(customer.State) ? null : customer.State;
         using var scope = App.Services.CreateScope(); var db = scope.ServiceProvider.GetRequiredService<IxsaRioDbContext>();
 
         if (_editInvoiceId != null)
@@ -229,8 +232,8 @@ public partial class SalesListView : UserControl
             // the difference.
             ReverseStock(db, invoice.Id);
             db.SalesInvoiceItems.RemoveRange(invoice.Items.ToList());
-            invoice.InvoiceType = type; invoice.CustomerId = customer.Id;
-            invoice.InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today; invoice.DueDate = DueDatePicker.SelectedDate; invoice.Notes = NotesBox.Text.Trim();
+            invoice.InvoiceType = type; invoice.CustomerId = customer.Id; invoice.PlaceOfSupply = placeOfSupply;
+            invoice.InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today; invoice.DueDate = DueDatePicker.SelectedDate; invoice.Notes = NotesBox.Text.Trim(); invoice.EWayBillNumber = EWayBillBox.Text.Trim();
             ApplyItems(db, invoice);
             // AmountPaid carries over from receipts already taken.
             invoice.BalanceDue = Math.Max(0, invoice.GrandTotal - invoice.AmountPaid);
@@ -246,7 +249,7 @@ public partial class SalesListView : UserControl
         var company = db.Companies.FirstOrDefault(); var prefix = company?.InvoicePrefix ?? "YB";
         // For example prefix "YB", year "2024-25" and counter 7 give "YB/2024-25/0007".
         var invoiceNo = $"{prefix}/{fy.Name}/{fy.NextInvoiceNumber:D4}";
-        var invoice2 = new SalesInvoice { InvoiceNumber = invoiceNo, InvoiceType = type, CustomerId = customer.Id, InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today, DueDate = DueDatePicker.SelectedDate, Notes = NotesBox.Text.Trim(), FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
+        var invoice2 = new SalesInvoice { InvoiceNumber = invoiceNo, InvoiceType = type, CustomerId = customer.Id, PlaceOfSupply = placeOfSupply, InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today, DueDate = DueDatePicker.SelectedDate, Notes = NotesBox.Text.Trim(), EWayBillNumber = EWayBillBox.Text.Trim(), FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
         var newMovements = ApplyItems(db, invoice2);
         invoice2.BalanceDue = invoice2.GrandTotal;
         db.SalesInvoices.Add(invoice2); fy.NextInvoiceNumber++; db.SaveChanges();
