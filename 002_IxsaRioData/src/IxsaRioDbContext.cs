@@ -49,9 +49,11 @@ public class IxsaRioDbContext : DbContext
         modelBuilder.Entity<PurchaseInvoice>().HasQueryFilter(p => !p.IsDeleted);
         modelBuilder.Entity<SalesInvoice>().HasQueryFilter(s => !s.IsDeleted);
 
-        // Deleting a slab unlinks the products and HSN codes that use it.
+        // Deleting a slab unlinks the products and HSN codes that use it; deleting an HSN code
+        // unlinks its products.
         modelBuilder.Entity<Product>().HasOne(p => p.GSTSlab).WithMany().HasForeignKey(p => p.GSTSlabId).OnDelete(DeleteBehavior.SetNull);
         modelBuilder.Entity<HSNCode>().HasOne(h => h.GSTSlab).WithMany().HasForeignKey(h => h.GSTSlabId).OnDelete(DeleteBehavior.SetNull);
+        modelBuilder.Entity<Product>().HasOne(p => p.HSNCode).WithMany().HasForeignKey(p => p.HSNCodeId).OnDelete(DeleteBehavior.SetNull);
         modelBuilder.Entity<Product>().HasOne(p => p.Category).WithMany(c => c.Products).HasForeignKey(p => p.CategoryId);
         modelBuilder.Entity<Category>().HasOne(c => c.ParentCategory).WithMany().HasForeignKey(c => c.ParentCategoryId);
 

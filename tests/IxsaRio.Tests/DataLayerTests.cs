@@ -84,15 +84,15 @@ public class DataLayerTests : IDisposable
     }
 
     [Fact]
-    public void DeletingASlabUnlinksItsProductsAndHsnCodes()
+    public void DeletingASlabOrAnHsnCodeUnlinksWhatUsesIt()
     {
         using (var db = Open())
         {
             var slab = new GSTSlab { Name = "GST 18%", Rate = 18, IsActive = true };
             db.GSTSlabs.Add(slab);
             db.SaveChanges();
-            db.Products.Add(new Product { Name = "Pen", GSTSlabId = slab.Id });
-            db.HSNCodes.Add(new HSNCode { Code = "9608", Description = "Pens", GSTSlabId = slab.Id });
+            var hsn = new HSNCode { Code = "9608", Description = "Pens", GSTSlabId = slab.Id };
+            db.Products.Add(new Product { Name = "Pen", GSTSlabId = slab.Id, HSNCode = hsn });
             db.SaveChanges();
         }
         using (var db = Open())
@@ -105,6 +105,14 @@ public class DataLayerTests : IDisposable
             Assert.Null(db.Products.Single(p => p.Name == "Pen").GSTSlabId);
             Assert.Null(db.HSNCodes.Single(h => h.Code == "9608").GSTSlabId);
         }
+        using (var db = Open())
+        {
+            // As GSTManagerView.OnDeleteHSN deletes a code, with its products not loaded.
+            db.HSNCodes.Remove(db.HSNCodes.Single());
+            db.SaveChanges();
+        }
+        using (var db = Open())
+            Assert.Null(db.Products.Single(p => p.Name == "Pen").HSNCodeId);
     }
 
     [Fact]
