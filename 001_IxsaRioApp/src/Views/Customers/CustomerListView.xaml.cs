@@ -33,10 +33,10 @@ public partial class CustomerListView : UserControl
             // Name, company and city are compared in lower case, while phone, code and GSTIN are
             // matched as typed.
             var s = search.ToLower();
-            q = q.Where(c => c.Name.ToLower().Contains(s) || c.Phone.Contains(s)
-                || (c.CustomerCode != null && c.CustomerCode.Contains(s))
+            q = q.Where(c => c.Name.ToLower().Contains(s) || c.Phone.Contains(search)
+                || (c.CustomerCode != null && c.CustomerCode.Contains(search))
                 || (c.CompanyName != null && c.CompanyName.ToLower().Contains(s))
-                || (c.GSTIN != null && c.GSTIN.Contains(s))
+                || (c.GSTIN != null && c.GSTIN.Contains(search))
                 || (c.City != null && c.City.ToLower().Contains(s)));
         }
 
