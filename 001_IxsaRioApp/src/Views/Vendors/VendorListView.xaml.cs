@@ -34,10 +34,10 @@ public partial class VendorListView : UserControl
         if (!string.IsNullOrWhiteSpace(search))
         {
             // Name and City are matched case-insensitively by lowering both sides; Phone and GSTIN
-            // are matched against the lowered text, so a mixed-case GSTIN search may miss.
+            // are matched as typed.
             var s = search.ToLower();
-            query = query.Where(v => v.Name.ToLower().Contains(s) || v.Phone.Contains(s)
-                || (v.GSTIN != null && v.GSTIN.Contains(s)) || (v.City != null && v.City.ToLower().Contains(s)));
+            query = query.Where(v => v.Name.ToLower().Contains(s) || v.Phone.Contains(search)
+                || (v.GSTIN != null && v.GSTIN.Contains(search)) || (v.City != null && v.City.ToLower().Contains(s)));
         }
         VendorGrid.ItemsSource = query.OrderBy(v => v.Name).ToList();
     }
