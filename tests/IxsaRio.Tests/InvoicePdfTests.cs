@@ -80,6 +80,21 @@ public class InvoicePdfTests
     }
 
     [Fact]
+    public void HalfPageSplitsAFivePercentRateIntoCgstAndSgstColumns()
+    {
+        var invoice = MakeInvoice(0);
+        var (cgst, sgst, _, _) = GSTCalculator.CalculateTax(1000, 5, 0, false);
+        invoice.Items.Add(new SalesInvoiceItem { ProductName = "Rice", Quantity = 10, Unit = "KG", Rate = 100, GSTRate = 5, TaxableAmount = 1000, CGSTAmount = cgst, SGSTAmount = sgst, TotalAmount = 1050 });
+        invoice.SubTotal = 1000; invoice.TotalCGST = cgst; invoice.TotalSGST = sgst; invoice.GrandTotal = 1050;
+
+        var page = ReadPages(InvoicePdfGenerator.Generate(invoice, MakeCompany(), "HalfPageInvoice"))[0];
+        string N2(decimal value) => value.ToString("N2", CultureInfo.CurrentCulture);
+        // Taxable value, then CGST rate and amount, then SGST rate and amount, in each copy's row.
+        AssertPrints(page, "SGST Amt", $"{N2(1000)}{2.5m}{N2(cgst)}{2.5m}{N2(sgst)}{N2(1050)}");
+        Assert.DoesNotContain("MSME", page);
+    }
+
+    [Fact]
     public void DuplicateCopyAddsAPage()
     {
         var path = InvoicePdfGenerator.Generate(MakeInvoice(2), MakeCompany(), "MinimalInvoice", printDuplicate: true);

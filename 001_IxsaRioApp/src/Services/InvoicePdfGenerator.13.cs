@@ -58,7 +58,7 @@ public static partial class InvoicePdfGenerator
                     if (!string.IsNullOrEmpty(co.Phone))
                         left.Item().Text("Phone   " + co.Phone).FontSize(7.5f);
                     if (!string.IsNullOrEmpty(co.GSTIN))
-                        left.Item().PaddingTop(3).Text("MSME No. :- " + co.GSTIN).FontSize(7.5f);
+                        left.Item().PaddingTop(3).Text("GSTIN :- " + co.GSTIN).FontSize(7.5f);
                 });
 
                 // Invoice No box
@@ -191,7 +191,7 @@ public static partial class InvoicePdfGenerator
                             HPTD(table, $"{item.Quantity:N0} {item.Unit}", true);
                             HPTD(table, $"{item.Rate:N2}",           true);
                             HPTD(table, $"{item.TaxableAmount:N2}",  true);
-                            HPTD(table, $"{item.GSTRate:N0}",        true);
+                            HPTD(table, $"{item.GSTRate:0.##}",       true);
                             // The IGST amount is recomputed from the line's taxable value and rate
                             // rather than read from the item. For example, 1,000.00 at 18 percent
                             // gives 180.00.
@@ -232,6 +232,7 @@ public static partial class InvoicePdfGenerator
                         cd.ConstantColumn(30);    // CGST%
                         cd.ConstantColumn(48);    // CGST Amt
                         cd.ConstantColumn(30);    // SGST%
+                        cd.ConstantColumn(48);    // SGST Amt
                         cd.ConstantColumn(48);    // Total
                     });
                     table.Header(h =>
@@ -246,7 +247,7 @@ public static partial class InvoicePdfGenerator
                         hc("Sr.No", false, true); hc("Product / Service"); hc("HSN", false, true);
                         hc("Qty", true); hc("Rate", true); hc("Taxable", true);
                         hc("CGST%", true); hc("CGST Amt", true);
-                        hc("SGST%", true); hc("Total", true);
+                        hc("SGST%", true); hc("SGST Amt", true); hc("Total", true);
                     });
                     if (inv.Items != null)
                     {
@@ -263,21 +264,23 @@ public static partial class InvoicePdfGenerator
                             HPTD(table, $"{item.Quantity:N0} {item.Unit}", true);
                             HPTD(table, $"{item.Rate:N2}",             true);
                             HPTD(table, $"{item.TaxableAmount:N2}",    true);
-                            HPTD(table, $"{halfRate:N0}",              true);
+                            HPTD(table, $"{halfRate:0.##}",           true);
                             HPTD(table, $"{cgstAmt:N2}",              true);
-                            HPTD(table, $"{halfRate:N0}",              true);
+                            HPTD(table, $"{halfRate:0.##}",           true);
+                            HPTD(table, $"{cgstAmt:N2}",              true);
                             HPTD(table, $"{item.TotalAmount:N2}",     true, false, true);
                         }
                     }
-                    // This footer row fills all ten columns in order: blank, label, three blanks
-                    // (HSN, Qty, Rate), taxable sum, blank, CGST sum, blank, grand total. Changing
-                    // the column set means recounting these cells.
+                    // This footer row fills all eleven columns in order: blank, label, three blanks
+                    // (HSN, Qty, Rate), taxable sum, blank, CGST sum, blank, SGST sum, grand total.
+                    // Changing the column set means recounting these cells.
                     HPTD(table, "", false); HPTD(table, "Total", false, false, true);
                     HPTD(table, "", false); HPTD(table, "", false); HPTD(table, "", false);
                     HPTD(table, $"{inv.SubTotal:N2}",  true, false, true);
                     HPTD(table, "", false);
                     HPTD(table, $"{inv.TotalCGST:N2}", true, false, true);
                     HPTD(table, "", false);
+                    HPTD(table, $"{inv.TotalSGST:N2}", true, false, true);
                     HPTD(table, $"{inv.GrandTotal:N2}", true, false, true);
                 }
                 else
