@@ -135,8 +135,8 @@ public partial class ReportsView : UserControl
         ReportGrid.ItemsSource = all;
 
         // Receipts and payments out count toward Entries only. The two totals cover invoices
-        // alone.
-        var totalInflow  = sales.Sum(x => x.Amount);
+        // alone, with credit notes taken off and estimates left out of the sales.
+        var totalInflow  = sales.Sum(x => SalesSign(x.Type) * x.Amount);
         var totalOutflow = purchases.Sum(x => x.Amount);
         UpdateSummary($"Total Sales: ₹{totalInflow:N2}", $"Total Purchases: ₹{totalOutflow:N2}", $"Entries: {all.Count}");
     }
@@ -165,8 +165,17 @@ public partial class ReportsView : UserControl
 
         ReportGrid.AutoGenerateColumns = true;
         ReportGrid.ItemsSource = data;
-        UpdateSummary($"Total Sales: ₹{data.Sum(d => d.Total):N2}", $"Tax Collected: ₹{data.Sum(d => d.CGST + d.SGST + d.IGST):N2}", $"Invoices: {data.Count}");
+        UpdateSummary($"Total Sales: ₹{data.Sum(d => SalesSign(d.Type) * d.Total):N2}", $"Tax Collected: ₹{data.Sum(d => SalesSign(d.Type) * (d.CGST + d.SGST + d.IGST)):N2}", $"Invoices: {data.Count}");
     }
+
+    /// <summary>
+    /// How a sales document counts in a sales total: a credit note takes its amount back and an
+    /// estimate is no sale. The type may carry the Day Book's "Sales — " prefix.
+    /// </summary>
+    private static int SalesSign(string type) => type.EndsWith("CreditNote") ? -1 : type.EndsWith("Estimate") ? 0 : 1;
+
+    /// <summary>A debit note returns goods to the vendor, so it takes its amount back.</summary>
+    private static int PurchaseSign(string type) => type == "DebitNote" ? -1 : 1;
 
     // ── Purchase Register ─────────────────────────────────────────
     private void LoadPurchaseRegister(IxsaRioDbContext db, DateTime from, DateTime to)
@@ -282,16 +291,18 @@ public partial class ReportsView : UserControl
 
         // Opening balance
         var rows = new List<LedgerRow>();
-        // The customer's opening balance is used as it stands and is never adjusted by invoices or
-        // receipts dated before the From date. Positive means the customer owes us and is shown as
-        // a debit. Negative is shown as a credit.
-        decimal runningBalance = customer.OpeningBalance;
-        // An opening balance of zero adds no row, so the ledger then starts with the first
-        // transaction.
-        if (customer.OpeningBalance != 0)
-            rows.Add(new LedgerRow { Date = from.Date, Type = "Opening Balance", Reference = "B/F", Particulars = "Balance Brought Forward", Debit = customer.OpeningBalance > 0 ? customer.OpeningBalance : 0, Credit = customer.OpeningBalance < 0 ? Math.Abs(customer.OpeningBalance) : 0, Balance = runningBalance });
+        // The balance brought forward is the customer's opening balance plus the invoices, less the
+        // credit notes and receipts, dated before the From date. Positive means the customer owes
+        // us and is shown as a debit. Negative is shown as a credit.
+        decimal runningBalance = customer.OpeningBalance
+            + db.SalesInvoices.Where(i => i.CustomerId == customerId && i.InvoiceDate < from).AsEnumerable().Sum(i => SalesSign(i.InvoiceType) * i.GrandTotal)
+            - db.PaymentsIn.Where(p => p.CustomerId == customerId && p.PaymentDate < from).AsEnumerable().Sum(p => p.Amount);
+        // A balance of zero adds no row, so the ledger then starts with the first transaction.
+        if (runningBalance != 0)
+            rows.Add(new LedgerRow { Date = from.Date, Type = "Opening Balance", Reference = "B/F", Particulars = "Balance Brought Forward", Debit = runningBalance > 0 ? runningBalance : 0, Credit = runningBalance < 0 ? Math.Abs(runningBalance) : 0, Balance = runningBalance });
+        // Estimates are no sale, so they stay out of the ledger.
         var invoices = db.SalesInvoices
-            .Where(i => i.CustomerId == customerId && i.InvoiceDate >= from && i.InvoiceDate <= to)
+            .Where(i => i.CustomerId == customerId && i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType != "Estimate")
             .OrderBy(i => i.InvoiceDate).ThenBy(i => i.InvoiceNumber)
             .ToList();
 
@@ -315,8 +326,7 @@ public partial class ReportsView : UserControl
                 var inv = (SalesInvoice)entry.Item4;
                 bool isCredit = inv.InvoiceType == "CreditNote";
                 decimal amount = inv.GrandTotal;
-                // A credit note lowers the receivable. Every other invoice type raises it,
-                // estimates included, because this query does not filter by type. For example, an
+                // A credit note lowers the receivable and a tax invoice raises it. For example, an
                 // opening balance of 1,000 plus a 500 invoice and a 200 credit note gives 1,300.
                 runningBalance += isCredit ? -amount : amount;
                 rows.Add(new LedgerRow
@@ -381,10 +391,13 @@ public partial class ReportsView : UserControl
 
         var rows = new List<LedgerRow>();
         // On this side the sign is reversed: a positive balance is owed to the vendor, so it shows
-        // as a credit, and a negative balance shows as a debit.
-        decimal runningBalance = vendor.OpeningBalance; // Positive = we owe vendor
-        if (vendor.OpeningBalance != 0)
-            rows.Add(new LedgerRow { Date = from.Date, Type = "Opening Balance", Reference = "B/F", Particulars = "Balance Brought Forward", Debit = vendor.OpeningBalance < 0 ? Math.Abs(vendor.OpeningBalance) : 0, Credit = vendor.OpeningBalance > 0 ? vendor.OpeningBalance : 0, Balance = runningBalance });
+        // as a credit, and a negative balance shows as a debit. Bills, less debit notes and
+        // payments, dated before the From date are brought forward with the opening balance.
+        decimal runningBalance = vendor.OpeningBalance // Positive = we owe vendor
+            + db.PurchaseInvoices.Where(i => i.VendorId == vendorId && i.InvoiceDate < from).AsEnumerable().Sum(i => PurchaseSign(i.InvoiceType) * i.GrandTotal)
+            - db.PaymentsOut.Where(p => p.VendorId == vendorId && p.PaymentDate < from).AsEnumerable().Sum(p => p.Amount);
+        if (runningBalance != 0)
+            rows.Add(new LedgerRow { Date = from.Date, Type = "Opening Balance", Reference = "B/F", Particulars = "Balance Brought Forward", Debit = runningBalance < 0 ? Math.Abs(runningBalance) : 0, Credit = runningBalance > 0 ? runningBalance : 0, Balance = runningBalance });
         var invoices = db.PurchaseInvoices
             .Where(i => i.VendorId == vendorId && i.InvoiceDate >= from && i.InvoiceDate <= to)
             .OrderBy(i => i.InvoiceDate).ThenBy(i => i.InvoiceNumber)
@@ -489,19 +502,20 @@ public partial class ReportsView : UserControl
     // ── GSTR-3B Summary ───────────────────────────────────────────
     private void LoadGSTR3B(IxsaRioDbContext db, DateTime from, DateTime to)
     {
-        // Output tax leaves out estimates and credit notes. A credit note does not reduce the
-        // outward figure here, it is simply dropped.
-        var sales = db.SalesInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType != "Estimate" && i.InvoiceType != "CreditNote").ToList();
+        // Output tax leaves out estimates, and a credit note takes its amounts off the outward
+        // figures.
+        var sales = db.SalesInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType != "Estimate").ToList();
         var purchases = db.PurchaseInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to).ToList();
 
         // Cess is not part of either tax total here, unlike the GSTR-1 summary.
-        decimal outputTax = sales.Sum(s => s.TotalCGST + s.TotalSGST + s.TotalIGST);
-        decimal inputTax  = purchases.Sum(p => p.TotalCGST + p.TotalSGST + p.TotalIGST);
+        decimal outputTax = sales.Sum(s => SalesSign(s.InvoiceType) * (s.TotalCGST + s.TotalSGST + s.TotalIGST));
+        // A debit note's tax is taken off the input tax credit.
+        decimal inputTax  = purchases.Sum(p => PurchaseSign(p.InvoiceType) * (p.TotalCGST + p.TotalSGST + p.TotalIGST));
 
         var summary = new[]
         {
-            new { Section = "3.1 Outward Taxable Supplies", Taxable = sales.Sum(s => s.TaxableAmount), CGST = sales.Sum(s => s.TotalCGST), SGST = sales.Sum(s => s.TotalSGST), IGST = sales.Sum(s => s.TotalIGST) },
-            new { Section = "4.A ITC on Purchases",         Taxable = purchases.Sum(p => p.TaxableAmount), CGST = purchases.Sum(p => p.TotalCGST), SGST = purchases.Sum(p => p.TotalSGST), IGST = purchases.Sum(p => p.TotalIGST) }
+            new { Section = "3.1 Outward Taxable Supplies", Taxable = sales.Sum(s => SalesSign(s.InvoiceType) * s.TaxableAmount), CGST = sales.Sum(s => SalesSign(s.InvoiceType) * s.TotalCGST), SGST = sales.Sum(s => SalesSign(s.InvoiceType) * s.TotalSGST), IGST = sales.Sum(s => SalesSign(s.InvoiceType) * s.TotalIGST) },
+            new { Section = "4.A ITC on Purchases",         Taxable = purchases.Sum(p => PurchaseSign(p.InvoiceType) * p.TaxableAmount), CGST = purchases.Sum(p => PurchaseSign(p.InvoiceType) * p.TotalCGST), SGST = purchases.Sum(p => PurchaseSign(p.InvoiceType) * p.TotalSGST), IGST = purchases.Sum(p => PurchaseSign(p.InvoiceType) * p.TotalIGST) }
         };
 
         ReportGrid.AutoGenerateColumns = true;
@@ -556,12 +570,12 @@ public partial class ReportsView : UserControl
     // ── Profit & Loss ─────────────────────────────────────────────
     private void LoadProfitLoss(IxsaRioDbContext db, DateTime from, DateTime to)
     {
-        var salesList    = db.SalesInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType != "Estimate" && i.InvoiceType != "CreditNote").AsEnumerable().ToList();
+        var salesList    = db.SalesInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType != "Estimate").AsEnumerable().ToList();
         var purchaseList = db.PurchaseInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to).AsEnumerable().ToList();
 
-        decimal totalSales     = salesList.Sum(i => i.GrandTotal);
+        decimal totalSales     = salesList.Sum(i => SalesSign(i.InvoiceType) * i.GrandTotal);
         decimal totalPurchases = purchaseList.Sum(i => i.GrandTotal);
-        decimal salesTaxOut    = salesList.Sum(i => i.TotalCGST + i.TotalSGST + i.TotalIGST);
+        decimal salesTaxOut    = salesList.Sum(i => SalesSign(i.InvoiceType) * (i.TotalCGST + i.TotalSGST + i.TotalIGST));
         // Both totals include tax. Gross is sales minus purchases, and then only output GST is
         // taken off; input tax stays inside purchases. For example, sales 118,000, purchases
         // 59,000 and output GST 18,000 give gross 59,000 and net 41,000.
@@ -665,8 +679,11 @@ public partial class ReportsView : UserControl
         }
 
         // The file is written as UTF-8 with a byte-order mark, so the ₹ sign and names in other
-        // scripts survive when the file is opened in a spreadsheet.
-        System.IO.File.WriteAllText(dlg.FileName, sb.ToString(), System.Text.Encoding.UTF8);
+        // scripts survive when the file is opened in a spreadsheet. A file that is open elsewhere
+        // or a folder that cannot be written is reported, and nothing is saved.
+        try { System.IO.File.WriteAllText(dlg.FileName, sb.ToString(), System.Text.Encoding.UTF8); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        { MessageBox.Show("Could not save the CSV:\n" + ex.Message, "Export CSV", MessageBoxButton.OK, MessageBoxImage.Error); return; }
         MessageBox.Show("CSV saved to:\n" + dlg.FileName, "Export CSV", MessageBoxButton.OK, MessageBoxImage.Information);
     }
 
@@ -687,7 +704,7 @@ public partial class ReportsView : UserControl
 
         var props = items[0].GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
 
-        QuestPDF.Fluent.Document.Create(container =>
+        var document = QuestPDF.Fluent.Document.Create(container =>
         {
             container.Page(page =>
             {
@@ -750,7 +767,12 @@ public partial class ReportsView : UserControl
                     t.TotalPages();
                 });
             });
-        }).GeneratePdf(dlg.FileName);
+        });
+        // A PDF that is open in a viewer, or a folder that cannot be written, is reported, and
+        // nothing is opened.
+        try { document.GeneratePdf(dlg.FileName); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        { MessageBox.Show("Could not save the PDF:\n" + ex.Message, "Print PDF", MessageBoxButton.OK, MessageBoxImage.Error); return; }
 
         // Opens the saved PDF with whatever program the shell links to .pdf files.
         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(dlg.FileName) { UseShellExecute = true });
