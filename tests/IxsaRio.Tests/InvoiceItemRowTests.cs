@@ -9,6 +9,8 @@ public class InvoiceItemRowTests
     public void DiscountIsRoundedBeforeTaxAndCessAreAddedToTheTotal()
     {
         var row = new InvoiceItemRow { GSTRate = 18, CessRate = 12, Rate = 33.33m, DiscountPercent = 10 };
+        var changed = new List<string?>();
+        row.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         row.Quantity = 3;
 
         Assert.Equal((10.00m, 89.99m), (row.DiscountAmount, row.TaxableAmount));
@@ -16,6 +18,8 @@ public class InvoiceItemRowTests
         Assert.Equal((8.10m, 8.10m, 0m), (row.CGSTAmount, row.SGSTAmount, row.IGSTAmount));
         Assert.Equal(27.00m, row.TaxAmount);
         Assert.Equal(116.99m, row.TotalAmount);
+        // A grid bound to any derived amount hears that it changed.
+        Assert.Subset(changed.ToHashSet(), new HashSet<string?> { "DiscountAmount", "TaxableAmount", "CGSTAmount", "SGSTAmount", "IGSTAmount", "TaxAmount", "TotalAmount" });
     }
 
     [Fact]

@@ -164,9 +164,10 @@ public partial class GSTManagerView : UserControl
 
         db.SaveChanges();
         // The form resets to add mode before the grid reloads, so a stale edit id cannot be
-        // reused.
+        // reused. The HSN tab reloads too, so its slab list and slab names follow the change.
         OnCancelGST(sender, e);
         LoadGSTSlabs();
+        LoadHSNCodes(HSNSearchBox.Text);
     }
 
     private void OnDeleteGST(object sender, System.Windows.RoutedEventArgs e)
@@ -183,6 +184,7 @@ public partial class GSTManagerView : UserControl
 
         OnCancelGST(sender, e);
         LoadGSTSlabs();
+        LoadHSNCodes(HSNSearchBox.Text);
     }
 
     private void OnCancelGST(object sender, System.Windows.RoutedEventArgs e)
@@ -230,6 +232,7 @@ public partial class GSTManagerView : UserControl
         else System.Windows.MessageBox.Show("All standard slabs already exist.", "Nothing Added", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
 
         LoadGSTSlabs();
+        LoadHSNCodes(HSNSearchBox.Text);
     }
 
     // ─── HSN Codes ─────────────────────────

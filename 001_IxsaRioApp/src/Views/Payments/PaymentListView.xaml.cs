@@ -35,9 +35,9 @@ public partial class PaymentListView : UserControl
         // The end date is pushed one day forward so payments stamped with a time on that day count.
         var to = (ToDate.SelectedDate ?? DateTime.Today).AddDays(1);
         var list = IsIn
-            ? db.PaymentsIn.Where(p => p.PaymentDate >= from && p.PaymentDate <= to).OrderByDescending(p => p.PaymentDate)
+            ? db.PaymentsIn.Where(p => p.PaymentDate >= from && p.PaymentDate < to).OrderByDescending(p => p.PaymentDate)
                 .Select(p => new PaymentRow(p.Id, p.ReceiptNumber, p.PaymentDate, p.Customer == null ? "-" : p.Customer.Name, p.Amount, p.PaymentMode, p.ReferenceNumber)).ToList()
-            : db.PaymentsOut.Where(p => p.PaymentDate >= from && p.PaymentDate <= to).OrderByDescending(p => p.PaymentDate)
+            : db.PaymentsOut.Where(p => p.PaymentDate >= from && p.PaymentDate < to).OrderByDescending(p => p.PaymentDate)
                 .Select(p => new PaymentRow(p.Id, p.VoucherNumber, p.PaymentDate, p.Vendor == null ? "-" : p.Vendor.Name, p.Amount, p.PaymentMode, p.ReferenceNumber)).ToList();
         PaymentGrid.ItemsSource = list;
         PrintColumn.Visibility = IsIn ? Visibility.Visible : Visibility.Collapsed;

@@ -51,9 +51,9 @@ public partial class ProductListView : UserControl
 
         if (!string.IsNullOrWhiteSpace(search))
         {
-            // Name and item code match case-insensitively. The barcode match is case-sensitive.
+            // Name and item code match case-insensitively. The barcode is matched as typed.
             var s = search.ToLower();
-            q = q.Where(p => p.Name.ToLower().Contains(s) || (p.ItemCode != null && p.ItemCode.ToLower().Contains(s)) || (p.Barcode != null && p.Barcode.Contains(s)));
+            q = q.Where(p => p.Name.ToLower().Contains(s) || (p.ItemCode != null && p.ItemCode.ToLower().Contains(s)) || (p.Barcode != null && p.Barcode.Contains(search)));
         }
 
         // Tag is null-checked because SelectionChanged fires while InitializeComponent applies
@@ -113,7 +113,10 @@ public partial class ProductListView : UserControl
         LowStockBox.Text = prod.LowStockThreshold.ToString("F2");
         DiscountBox.Text = prod.DefaultDiscount.ToString("F2");
 
-        // SelectedValue is set first, then the matching item is also selected explicitly by Id.
+        // The last product's choices are cleared first, so a product without a unit, category or
+        // HSN code saves none. SelectedValue is set next, then the matching item is also selected
+        // explicitly by Id.
+        GSTSlabCombo.SelectedIndex = -1; HSNCombo.SelectedIndex = -1; UnitCombo.SelectedIndex = -1; CategoryCombo.SelectedIndex = -1;
         GSTSlabCombo.SelectedValue = prod.GSTSlabId;
 
         // Select dropdowns

@@ -32,8 +32,8 @@ public partial class PurchaseListView : UserControl
         var items = db.PurchaseInvoices.Include(p => p.Vendor).AsQueryable();
         if (FromDate.SelectedDate != null) items = items.Where(p => p.InvoiceDate >= FromDate.SelectedDate.Value);
         // The end date is pushed one day forward so that bills stamped with a time on the chosen
-        // day are included. A bill at exactly midnight of the next day also matches.
-        if (ToDate.SelectedDate != null) items = items.Where(p => p.InvoiceDate <= ToDate.SelectedDate.Value.AddDays(1));
+        // day are included. A bill dated the next day stays out.
+        if (ToDate.SelectedDate != null) items = items.Where(p => p.InvoiceDate < ToDate.SelectedDate.Value.AddDays(1));
         // Both sides are lowercased so the search ignores case in the database query.
         if (!string.IsNullOrWhiteSpace(search)) { var s = search.ToLower(); items = items.Where(p => p.InvoiceNumber.ToLower().Contains(s) || p.Vendor.Name.ToLower().Contains(s)); }
         var list = items.OrderByDescending(p => p.InvoiceDate).ToList();

@@ -69,6 +69,9 @@ namespace IxsaRio.App.Views.Sales
             // These notifications are raised by hand because the derived amounts are plain
             // auto-properties and raise nothing when assigned.
             OnPropertyChanged(nameof(TaxableAmount));
+            OnPropertyChanged(nameof(CGSTAmount));
+            OnPropertyChanged(nameof(SGSTAmount));
+            OnPropertyChanged(nameof(IGSTAmount));
             OnPropertyChanged(nameof(TaxAmount));
             OnPropertyChanged(nameof(TotalAmount));
             OnPropertyChanged(nameof(DiscountAmount));

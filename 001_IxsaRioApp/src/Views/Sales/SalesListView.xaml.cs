@@ -31,7 +31,7 @@ public partial class SalesListView : UserControl
         var db = scope.ServiceProvider.GetRequiredService<IxsaRioDbContext>();
         var items = db.SalesInvoices.Include(s => s.Customer).AsQueryable();
         if (FromDate.SelectedDate != null) items = items.Where(s => s.InvoiceDate >= FromDate.SelectedDate.Value);
-        if (ToDate.SelectedDate != null) items = items.Where(s => s.InvoiceDate <= ToDate.SelectedDate.Value.AddDays(1));
+        if (ToDate.SelectedDate != null) items = items.Where(s => s.InvoiceDate < ToDate.SelectedDate.Value.AddDays(1));
         if (!string.IsNullOrWhiteSpace(search)) { var s = search.ToLower(); items = items.Where(i => i.InvoiceNumber.ToLower().Contains(s) || i.Customer!.Name.ToLower().Contains(s)); }
         var list = items.OrderByDescending(s => s.InvoiceDate).ToList();
         InvoiceGrid.ItemsSource = list;
