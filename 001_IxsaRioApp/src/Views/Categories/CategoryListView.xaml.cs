@@ -49,12 +49,14 @@ public partial class CategoryListView : UserControl
         using var scope = App.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<IxsaRio.Data.IxsaRioDbContext>();
 
-        // Passing the edited category's id leaves it out of the list, so a category cannot be
-        // chosen as its own parent.
+        // Passing the edited category's id leaves it and every category below it out of the list,
+        // so a category cannot be chosen as its own parent or under its own children.
         var categories = db.Categories
             .Where(c => !c.IsDeleted && (excludeId == null || c.Id != excludeId))
             .OrderBy(c => c.Name)
             .ToList();
+        var below = new HashSet<int?> { excludeId };
+        while (excludeId != null && categories.RemoveAll(c => below.Contains(c.ParentCategoryId) && below.Add(c.Id)) > 0) { }
 
         // Id 0 marks "no parent"; OnSave maps a selected item with Id 0 to a null
         // ParentCategoryId, so this placeholder is never saved.

@@ -99,8 +99,9 @@ public partial class CustomerListView : UserControl
         BalanceBox.Text = c.OpeningBalance.ToString("F2");
         CreditBox.Text = c.CreditLimit.ToString("F2");
 
-        // The type is matched by the combo item's text, so a stored type with no matching item
-        // leaves the previous selection in place.
+        // The type is matched by the combo item's text. A stored type with no matching item leaves
+        // no selection, so saving falls back to B2B or B2C from the GSTIN.
+        CustomerTypeCombo.SelectedItem = null;
         foreach (ComboBoxItem item in CustomerTypeCombo.Items)
             if (item.Content?.ToString() == c.CustomerType) { CustomerTypeCombo.SelectedItem = item; break; }
 

@@ -28,9 +28,9 @@ namespace IxsaRio.App.Views.Dashboard
 
         private void LoadDashboardData()
         {
-            // Any exception below stops the rest of the load, and the remaining cards keep their
-            // XAML defaults. The greeting and banner have their own try blocks so a failure there
-            // cannot block the figures.
+            // Any exception below stops the rest of the load, the remaining cards keep their XAML
+            // defaults and a message tells the user. The greeting and banner have their own try
+            // blocks so a failure there cannot block the figures.
             try
             {
                 // The scope disposes the DbContext once this load finishes. The view keeps no
@@ -197,9 +197,9 @@ namespace IxsaRio.App.Views.Dashboard
                 PieMonthText.Text = today.ToString("MMM yyyy");
                 DrawPieChart(monthlySales, monthlyPurchase);
             }
-            catch
+            catch (Exception ex)
             {
-                // Dashboard loading failed silently.
+                MessageBox.Show("Could not load the dashboard figures:\n" + ex.Message, "Dashboard", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 

@@ -218,13 +218,15 @@ public partial class GSTManagerView : UserControl
         // Existing slabs are matched by rate only. A slab at a standard rate under any name blocks
         // that standard entry.
         var existingRates = db.GSTSlabs.Select(g => g.Rate).ToHashSet();
+        // A default chosen earlier stays the only one; the 18% slab is then added as a plain slab.
+        var hasDefault = db.GSTSlabs.Any(g => g.IsDefault);
 
         int added = 0;
         foreach (var (name, rate, isDefault) in standards)
         {
             // Skipped rates are not counted, so added reflects only new rows.
             if (existingRates.Contains(rate)) continue;
-            db.GSTSlabs.Add(new GSTSlab { Name = name, Rate = rate, IsDefault = isDefault, IsActive = true });
+            db.GSTSlabs.Add(new GSTSlab { Name = name, Rate = rate, IsDefault = isDefault && !hasDefault, IsActive = true });
             added++;
         }
 
@@ -331,15 +333,15 @@ public partial class GSTManagerView : UserControl
 
     private void OnSaveHSN(object sender, System.Windows.RoutedEventArgs e)
     {
-        // The code is trimmed before the length and duplicate checks. Length counts characters,
-        // and the box's MaxLength of 8 caps typed input.
+        // The code is trimmed before the digit, length and duplicate checks. The box's MaxLength
+        // of 8 caps typed input.
         var code = HSNCodeBox.Text.Trim();
         if (string.IsNullOrWhiteSpace(code))
         {
             System.Windows.MessageBox.Show("HSN/SAC code is required.", "Validation", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
             return;
         }
-        if (code.Length < 4 || code.Length > 8)
+        if (code.Length < 4 || code.Length > 8 || !code.All(char.IsAsciiDigit))
         {
             System.Windows.MessageBox.Show("Code must be 4 to 8 digits.", "Validation", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
             return;

@@ -202,7 +202,7 @@ public partial class ReportsView : UserControl
 
         ReportGrid.AutoGenerateColumns = true;
         ReportGrid.ItemsSource = data;
-        UpdateSummary($"Total Purchases: ₹{data.Sum(d => d.Total):N2}", $"Input Tax: ₹{data.Sum(d => d.CGST + d.SGST + d.IGST):N2}", $"Bills: {data.Count}");
+        UpdateSummary($"Total Purchases: ₹{data.Sum(d => PurchaseSign(d.Type) * d.Total):N2}", $"Input Tax: ₹{data.Sum(d => PurchaseSign(d.Type) * (d.CGST + d.SGST + d.IGST)):N2}", $"Bills: {data.Count}");
     }
 
     // ── Stock Summary ─────────────────────────────────────────────
@@ -257,7 +257,7 @@ public partial class ReportsView : UserControl
     private void LoadPayables(IxsaRioDbContext db)
     {
         var data = db.PurchaseInvoices.Include(i => i.Vendor)
-            .Where(i => i.BalanceDue > 0)
+            .Where(i => i.BalanceDue > 0 && i.InvoiceType != "DebitNote")
             .OrderBy(i => i.InvoiceDate)
             .Select(i => new
             {
@@ -481,7 +481,7 @@ public partial class ReportsView : UserControl
         var b2b = db.SalesInvoices.Include(i => i.Customer)
             .Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to && i.InvoiceType == "TaxInvoice")
             .AsEnumerable()
-            .GroupBy(i => i.Customer?.GSTIN ?? "B2C")
+            .GroupBy(i => i.Customer?.GSTIN is { Length: > 0 } gstin ? gstin : "B2C")
             .Select(g => new
             {
                 GSTIN        = g.Key,
@@ -574,13 +574,14 @@ public partial class ReportsView : UserControl
         var purchaseList = db.PurchaseInvoices.Where(i => i.InvoiceDate >= from && i.InvoiceDate <= to).AsEnumerable().ToList();
 
         decimal totalSales     = salesList.Sum(i => SalesSign(i.InvoiceType) * i.GrandTotal);
-        decimal totalPurchases = purchaseList.Sum(i => i.GrandTotal);
+        decimal totalPurchases = purchaseList.Sum(i => PurchaseSign(i.InvoiceType) * i.GrandTotal);
         decimal salesTaxOut    = salesList.Sum(i => SalesSign(i.InvoiceType) * (i.TotalCGST + i.TotalSGST + i.TotalIGST));
-        // Both totals include tax. Gross is sales minus purchases, and then only output GST is
-        // taken off; input tax stays inside purchases. For example, sales 118,000, purchases
-        // 59,000 and output GST 18,000 give gross 59,000 and net 41,000.
+        decimal purchaseTaxIn  = purchaseList.Sum(i => PurchaseSign(i.InvoiceType) * (i.TotalCGST + i.TotalSGST + i.TotalIGST));
+        // Both totals include tax. Gross is sales minus purchases, and then the GST left to pay,
+        // output less input, is taken off. For example, sales 118,000, purchases 59,000, output
+        // GST 18,000 and input GST 9,000 give gross 59,000 and net 50,000.
         decimal grossProfit    = totalSales - totalPurchases;
-        decimal netApprox      = grossProfit - salesTaxOut;
+        decimal netApprox      = grossProfit - salesTaxOut + purchaseTaxIn;
 
         var rows = new[]
         {
@@ -588,6 +589,7 @@ public partial class ReportsView : UserControl
             new { Particulars = "Total Purchases",         Amount = totalPurchases },
             new { Particulars = "Gross Profit",            Amount = grossProfit },
             new { Particulars = "GST Output",              Amount = salesTaxOut },
+            new { Particulars = "GST Input",               Amount = purchaseTaxIn },
             new { Particulars = "Net Profit (approx.)",    Amount = netApprox }
         };
 
@@ -649,7 +651,7 @@ public partial class ReportsView : UserControl
         var dlg = new SaveFileDialog
         {
             Filter   = "CSV files (*.csv)|*.csv",
-            FileName = $"IxsaRio_{_currentReportTitle.Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.csv"
+            FileName = $"IxsaRio_{string.Concat(_currentReportTitle.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.csv"
         };
         if (dlg.ShowDialog() != true) return;
 
@@ -695,7 +697,7 @@ public partial class ReportsView : UserControl
         var dlg = new SaveFileDialog
         {
             Filter   = "PDF files (*.pdf)|*.pdf",
-            FileName = $"IxsaRio_{_currentReportTitle.Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.pdf"
+            FileName = $"IxsaRio_{string.Concat(_currentReportTitle.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.pdf"
         };
         if (dlg.ShowDialog() != true) return;
 
