@@ -643,6 +643,13 @@ public partial class ReportsView : UserControl
         }
     }
 
+    /// <summary>
+    /// The name the save dialogs suggest: the report title with its spaces as underscores and the
+    /// characters a file name cannot hold, such as the ledger title's "|" and ":", left out.
+    /// </summary>
+    private string ExportFileName(string extension) =>
+        $"IxsaRio_{string.Concat(_currentReportTitle.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.{extension}";
+
     // ── Export CSV ────────────────────────────────────────────────
     private void OnExportCsv(object sender, RoutedEventArgs e)
     {
@@ -651,7 +658,7 @@ public partial class ReportsView : UserControl
         var dlg = new SaveFileDialog
         {
             Filter   = "CSV files (*.csv)|*.csv",
-            FileName = $"IxsaRio_{string.Concat(_currentReportTitle.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.csv"
+            FileName = ExportFileName("csv")
         };
         if (dlg.ShowDialog() != true) return;
 
@@ -697,7 +704,7 @@ public partial class ReportsView : UserControl
         var dlg = new SaveFileDialog
         {
             Filter   = "PDF files (*.pdf)|*.pdf",
-            FileName = $"IxsaRio_{string.Concat(_currentReportTitle.Split(Path.GetInvalidFileNameChars())).Replace(" ", "_")}_{DateTime.Now:yyyyMMdd}.pdf"
+            FileName = ExportFileName("pdf")
         };
         if (dlg.ShowDialog() != true) return;
 
