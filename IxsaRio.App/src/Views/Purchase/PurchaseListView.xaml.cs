@@ -248,27 +248,27 @@ public partial class PurchaseListView : UserControl
         // counter 7 give "YB/P/2024-25/0007". The counter belongs to the active financial year, so
         // numbering depends on how each year's counter is kept.
         var purchaseNo = $"{prefix}/P/{fy.Name}/{fy.NextPurchaseNumber:D4}";
-        var invoice2 = new PurchaseInvoice { InvoiceNumber = purchaseNo, VendorInvoiceNumber = VendorInvBox.Text.Trim(), InvoiceDate = PurchaseDatePicker.SelectedDate ?? DateTime.Today, VendorId = vendor.Id, IsInterState = _isInterState, FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
-        decimal tax2 = 0, cgst2 = 0, sgst2 = 0, igst2 = 0;
+        var newInvoice = new PurchaseInvoice { InvoiceNumber = purchaseNo, VendorInvoiceNumber = VendorInvBox.Text.Trim(), InvoiceDate = PurchaseDatePicker.SelectedDate ?? DateTime.Today, VendorId = vendor.Id, IsInterState = _isInterState, FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
+        decimal newTax = 0, newCgst = 0, newSgst = 0, newIgst = 0;
         var newMovements = new List<StockMovement>();
         foreach (var item in _items)
         {
-            invoice2.Items.Add(new PurchaseInvoiceItem { ProductId = item.ProductId, ProductName = item.ProductName, HSNCode = item.HSNCode, Quantity = item.Quantity, Unit = item.Unit, Rate = item.Rate, DiscountPercent = item.DiscountPercent, DiscountAmount = item.DiscountAmount, TaxableAmount = item.TaxableAmount, GSTRate = item.GSTRate, CGSTAmount = item.CGSTAmount, SGSTAmount = item.SGSTAmount, IGSTAmount = item.IGSTAmount, TotalAmount = item.TotalAmount, CreatedBy = App.CurrentUser });
-            tax2 += item.TaxableAmount; cgst2 += item.CGSTAmount; sgst2 += item.SGSTAmount; igst2 += item.IGSTAmount;
+            newInvoice.Items.Add(new PurchaseInvoiceItem { ProductId = item.ProductId, ProductName = item.ProductName, HSNCode = item.HSNCode, Quantity = item.Quantity, Unit = item.Unit, Rate = item.Rate, DiscountPercent = item.DiscountPercent, DiscountAmount = item.DiscountAmount, TaxableAmount = item.TaxableAmount, GSTRate = item.GSTRate, CGSTAmount = item.CGSTAmount, SGSTAmount = item.SGSTAmount, IGSTAmount = item.IGSTAmount, TotalAmount = item.TotalAmount, CreatedBy = App.CurrentUser });
+            newTax += item.TaxableAmount; newCgst += item.CGSTAmount; newSgst += item.SGSTAmount; newIgst += item.IGSTAmount;
             var product = db.Products.Find(item.ProductId);
             if (product != null) { product.CurrentStock += item.Quantity; var movement = new StockMovement { ProductId = item.ProductId, MovementType = "PurchaseIn", Quantity = item.Quantity, BalanceAfter = product.CurrentStock, ReferenceType = "PurchaseInvoice", CreatedBy = App.CurrentUser }; db.StockMovements.Add(movement); newMovements.Add(movement); }
         }
-        invoice2.TaxableAmount = tax2; invoice2.TotalCGST = cgst2; invoice2.TotalSGST = sgst2; invoice2.TotalIGST = igst2; invoice2.TotalTax = cgst2 + sgst2 + igst2;
-        invoice2.SubTotal = _items.Sum(i => i.Quantity * i.Rate); invoice2.DiscountAmount = _items.Sum(i => i.DiscountAmount);
-        var sub2 = tax2 + invoice2.TotalTax; invoice2.RoundOff = GSTCalculator.RoundOff(sub2); invoice2.GrandTotal = sub2 + invoice2.RoundOff; invoice2.BalanceDue = invoice2.GrandTotal;
+        newInvoice.TaxableAmount = newTax; newInvoice.TotalCGST = newCgst; newInvoice.TotalSGST = newSgst; newInvoice.TotalIGST = newIgst; newInvoice.TotalTax = newCgst + newSgst + newIgst;
+        newInvoice.SubTotal = _items.Sum(i => i.Quantity * i.Rate); newInvoice.DiscountAmount = _items.Sum(i => i.DiscountAmount);
+        var newSub = newTax + newInvoice.TotalTax; newInvoice.RoundOff = GSTCalculator.RoundOff(newSub); newInvoice.GrandTotal = newSub + newInvoice.RoundOff; newInvoice.BalanceDue = newInvoice.GrandTotal;
         // The counter is incremented in the same SaveChanges as the invoice, so a failed save
         // neither uses up a number nor leaves a bill without one.
-        db.PurchaseInvoices.Add(invoice2); fy.NextPurchaseNumber++; db.SaveChanges();
+        db.PurchaseInvoices.Add(newInvoice); fy.NextPurchaseNumber++; db.SaveChanges();
         // The new invoice's Id exists only after the first SaveChanges, so the movements are saved
         // with no reference first and pointed at the invoice here in a second save.
-        foreach (var movement in newMovements) movement.ReferenceId = invoice2.Id;
+        foreach (var movement in newMovements) movement.ReferenceId = newInvoice.Id;
         if (newMovements.Count > 0) db.SaveChanges();
-        MessageBox.Show($"Purchase {purchaseNo} saved!\nTotal: ₹{invoice2.GrandTotal:N2}", "Saved");
+        MessageBox.Show($"Purchase {purchaseNo} saved!\nTotal: ₹{newInvoice.GrandTotal:N2}", "Saved");
         OnBack(this, new RoutedEventArgs());
     }
 }

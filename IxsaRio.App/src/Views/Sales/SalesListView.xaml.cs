@@ -249,14 +249,14 @@ public partial class SalesListView : UserControl
         var company = db.Companies.FirstOrDefault(); var prefix = company?.InvoicePrefix ?? "YB";
         // For example prefix "YB", year "2024-25" and counter 7 give "YB/2024-25/0007".
         var invoiceNo = $"{prefix}/{fy.Name}/{fy.NextInvoiceNumber:D4}";
-        var invoice2 = new SalesInvoice { InvoiceNumber = invoiceNo, InvoiceType = type, CustomerId = customer.Id, PlaceOfSupply = placeOfSupply, InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today, DueDate = DueDatePicker.SelectedDate, Notes = NotesBox.Text.Trim(), EWayBillNumber = EWayBillBox.Text.Trim(), FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
-        var newMovements = ApplyItems(db, invoice2);
-        invoice2.BalanceDue = invoice2.GrandTotal;
-        db.SalesInvoices.Add(invoice2); fy.NextInvoiceNumber++; db.SaveChanges();
+        var newInvoice = new SalesInvoice { InvoiceNumber = invoiceNo, InvoiceType = type, CustomerId = customer.Id, PlaceOfSupply = placeOfSupply, InvoiceDate = InvoiceDatePicker.SelectedDate ?? DateTime.Today, DueDate = DueDatePicker.SelectedDate, Notes = NotesBox.Text.Trim(), EWayBillNumber = EWayBillBox.Text.Trim(), FinancialYear = fy.Name, CreatedBy = App.CurrentUser };
+        var newMovements = ApplyItems(db, newInvoice);
+        newInvoice.BalanceDue = newInvoice.GrandTotal;
+        db.SalesInvoices.Add(newInvoice); fy.NextInvoiceNumber++; db.SaveChanges();
         // A new invoice has its Id only after the first save, so its movements are pointed at it here.
-        foreach (var movement in newMovements) movement.ReferenceId = invoice2.Id;
+        foreach (var movement in newMovements) movement.ReferenceId = newInvoice.Id;
         if (newMovements.Count > 0) db.SaveChanges();
-        MessageBox.Show($"Invoice {invoiceNo} saved!\nTotal: ₹{invoice2.GrandTotal:N2}", "Saved");
+        MessageBox.Show($"Invoice {invoiceNo} saved!\nTotal: ₹{newInvoice.GrandTotal:N2}", "Saved");
         OnBack(this, new RoutedEventArgs());
     }
 }
