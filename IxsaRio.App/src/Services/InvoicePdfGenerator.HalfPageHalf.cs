@@ -10,7 +10,7 @@ namespace IxsaRio.App.Services;
 public static partial class InvoicePdfGenerator
 {
     // ── Half-page layout: one copy of the invoice ────────────────────────────
-    private static void HalfPageHalf(IContainer c, SalesInvoice inv, IxsaRio.Core.Models.Company co,
+    private static void HalfPageHalf(IContainer c, SalesInvoice inv, Company co,
         string copyLabel, string template)
     {
         // The template alone decides whether any tax columns or tax totals are printed. The

@@ -14,8 +14,8 @@ public static partial class InvoicePdfGenerator
     // ─────────────────────────────────────────────────────────────────────────
     private static void ReceiptNotesAndFooter(
         ColumnDescriptor col,
-        IxsaRio.Core.Models.PaymentIn p,
-        IxsaRio.Core.Models.Company co)
+        PaymentIn p,
+        Company co)
     {
         // Notes that are null or empty add no item at all, so the fixed 24-point spacer below then
         // follows the receipt body directly.
@@ -39,8 +39,8 @@ public static partial class InvoicePdfGenerator
 
     private static void ReceiptSignatureRow(
         ColumnDescriptor col,
-        IxsaRio.Core.Models.PaymentIn p,
-        IxsaRio.Core.Models.Company co)
+        PaymentIn p,
+        Company co)
     {
         col.Item().BorderTop(1).BorderColor("#CCCCCC").PaddingTop(8)
            .Row(row =>

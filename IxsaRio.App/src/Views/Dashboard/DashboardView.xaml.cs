@@ -264,23 +264,23 @@ namespace IxsaRio.App.Views.Dashboard
             var startPt = PtOnCircle(cx, cy, r, startAngle);
             var endPt = PtOnCircle(cx, cy, r, startAngle + sweepAngle);
 
-            var figure = new System.Windows.Media.PathFigure
+            var figure = new PathFigure
             {
                 StartPoint = new Point(cx, cy),
                 IsClosed = true
             };
-            figure.Segments.Add(new System.Windows.Media.LineSegment(startPt, false));
+            figure.Segments.Add(new LineSegment(startPt, false));
             // isLargeArc must be true above 180°. Otherwise WPF picks the short arc between the
             // same two points and the slice comes out inverted.
-            figure.Segments.Add(new System.Windows.Media.ArcSegment(
+            figure.Segments.Add(new ArcSegment(
                 endPt,
                 new Size(r, r),
                 0,
                 sweepAngle > 180,
-                System.Windows.Media.SweepDirection.Clockwise,
+                SweepDirection.Clockwise,
                 true));
 
-            var geometry = new System.Windows.Media.PathGeometry();
+            var geometry = new PathGeometry();
             geometry.Figures.Add(figure);
             return new System.Windows.Shapes.Path { Data = geometry, Fill = new SolidColorBrush(fill) };
         }

@@ -101,7 +101,7 @@ public partial class GSTManagerView : UserControl
         DeleteGSTBtn.Visibility = System.Windows.Visibility.Visible;
     }
 
-    private void OnRateChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+    private void OnRateChanged(object sender, TextChangedEventArgs e)
     {
         if (decimal.TryParse(SlabRateBox.Text, out var rate) && rate >= 0)
             UpdateBreakdownPreview(rate);
@@ -271,7 +271,7 @@ public partial class GSTManagerView : UserControl
             (h.GSTSlab?.Name ?? "").ToLower().Contains(f)).ToList();
     }
 
-    private void OnHSNSearch(object sender, System.Windows.Controls.TextChangedEventArgs e)
+    private void OnHSNSearch(object sender, TextChangedEventArgs e)
     {
         ApplyHSNFilter(HSNSearchBox.Text);
     }
@@ -316,7 +316,7 @@ public partial class GSTManagerView : UserControl
         DeleteHSNBtn.Visibility = System.Windows.Visibility.Visible;
     }
 
-    private void OnHSNSlabSelected(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    private void OnHSNSlabSelected(object sender, SelectionChangedEventArgs e)
     {
         if (HSNSlabCombo.SelectedItem is GSTSlab slab)
         {

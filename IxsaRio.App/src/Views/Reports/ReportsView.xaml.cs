@@ -605,31 +605,31 @@ public partial class ReportsView : UserControl
         {
             // Empty strings are skipped, so reports with only two figures show two badges.
             if (string.IsNullOrEmpty(txt)) continue;
-            var b = new System.Windows.Controls.Border
+            var b = new Border
             {
                 Background   = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0xEF, 0xF6, 0xFF)),
-                CornerRadius = new System.Windows.CornerRadius(8),
-                Padding      = new System.Windows.Thickness(18, 8, 18, 8),
-                Margin       = new System.Windows.Thickness(0, 0, 12, 0)
+                CornerRadius = new CornerRadius(8),
+                Padding      = new Thickness(18, 8, 18, 8),
+                Margin       = new Thickness(0, 0, 12, 0)
             };
-            b.Child = new System.Windows.Controls.TextBlock
+            b.Child = new TextBlock
             {
                 Text = txt, FontSize = 13,
-                FontWeight = System.Windows.FontWeights.SemiBold,
+                FontWeight = FontWeights.SemiBold,
                 Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0x1D, 0x4E, 0xD8))
             };
             SummaryPanel.Children.Add(b);
         }
     }
 
-    private void OnAutoGeneratingColumn(object sender, System.Windows.Controls.DataGridAutoGeneratingColumnEventArgs e)
+    private void OnAutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
     {
         // Make headers readable: "CustomerName" → "Customer Name"
-        if (e.Column is System.Windows.Controls.DataGridTextColumn tc)
+        if (e.Column is DataGridTextColumn tc)
         {
             string name = e.PropertyName;
             // Insert space before uppercase letters
-            var sb = new System.Text.StringBuilder();
+            var sb = new StringBuilder();
             for (int i = 0; i < name.Length; i++)
             {
                 // A space is added only where a capital letter follows a letter that is not a
@@ -690,7 +690,7 @@ public partial class ReportsView : UserControl
         // The file is written as UTF-8 with a byte-order mark, so the ₹ sign and names in other
         // scripts survive when the file is opened in a spreadsheet. A file that is open elsewhere
         // or a folder that cannot be written is reported, and nothing is saved.
-        try { System.IO.File.WriteAllText(dlg.FileName, sb.ToString(), System.Text.Encoding.UTF8); }
+        try { File.WriteAllText(dlg.FileName, sb.ToString(), Encoding.UTF8); }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         { MessageBox.Show("Could not save the CSV:\n" + ex.Message, "Export CSV", MessageBoxButton.OK, MessageBoxImage.Error); return; }
         MessageBox.Show("CSV saved to:\n" + dlg.FileName, "Export CSV", MessageBoxButton.OK, MessageBoxImage.Information);
