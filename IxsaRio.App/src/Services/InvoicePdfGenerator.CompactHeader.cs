@@ -8,7 +8,7 @@ namespace IxsaRio.App.Services;
 public static partial class InvoicePdfGenerator
 {
     // ─────────────────────────────────────────────────────────────────────────
-    // SHARED HELPERS
+    // COMPACT LAYOUT
     // ─────────────────────────────────────────────────────────────────────────
 
     private static void CmpHeader(IContainer c, SalesInvoice inv, Company co,

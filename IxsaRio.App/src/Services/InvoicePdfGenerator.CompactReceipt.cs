@@ -120,13 +120,12 @@ namespace IxsaRio.App.Services
                     });
                     ar.ConstantItem(165).AlignRight().Column(right =>
                     {
-                        var amtCol = "#1A237E";
                         right.Item().Text("Amount Received").Bold().FontSize(7.5f).FontColor("#666666");
                         // N2 groups digits by the current culture: 150000 prints as "150,000.00"
                         // under en-US but "1,50,000.00" under en-IN. The words above always follow
                         // the Indian convention.
                         right.Item().PaddingTop(4).Text($"Rs. {p.Amount:N2}")
-                            .Bold().FontSize(16).FontColor(amtCol);
+                            .Bold().FontSize(16).FontColor("#1A237E");
                     });
                 });
 
