@@ -26,10 +26,10 @@ namespace IxsaRio.App.Services
                             cd.ConstantColumn(62);
                         });
                         table.Header(h => {
-                            void ji(string t, bool r) => LightHeaderCell(h, t, r);
-                            ji("S.No",false); ji("Item Description",false); ji("HSN",false);
-                            ji("Qty",true); ji("Unit",false); ji("Rate (Rs)",true);
-                            ji("Disc%",true); ji("Taxable (Rs)",true); ji("Tax%",true); ji("Amount (Rs)",true);
+                            void hc(string t, bool r) => LightHeaderCell(h, t, r);
+                            hc("S.No",false); hc("Item Description",false); hc("HSN",false);
+                            hc("Qty",true); hc("Unit",false); hc("Rate (Rs)",true);
+                            hc("Disc%",true); hc("Taxable (Rs)",true); hc("Tax%",true); hc("Amount (Rs)",true);
                         });
                         // When Items is null, only the header row is drawn. The totals box below
                         // still prints the invoice totals.
@@ -63,9 +63,9 @@ namespace IxsaRio.App.Services
                             cd.ConstantColumn(48); cd.ConstantColumn(34); cd.ConstantColumn(72); cd.ConstantColumn(76);
                         });
                         table.Header(h => {
-                            void jj(string t, bool r) => LightHeaderCellAlt(h, t, r);
-                            jj("S.No",false); jj("Item Description",false); jj("HSN",false);
-                            jj("Qty",true); jj("Unit",false); jj("Rate (Rs)",true); jj("Amount (Rs)",true);
+                            void hc(string t, bool r) => LightHeaderCellAlt(h, t, r);
+                            hc("S.No",false); hc("Item Description",false); hc("HSN",false);
+                            hc("Qty",true); hc("Unit",false); hc("Rate (Rs)",true); hc("Amount (Rs)",true);
                         });
                         if (inv.Items != null) {
                             int idx = 0;
